@@ -1,0 +1,9 @@
+namespace IXVEVO.InstallManager.CSI
+{
+    public interface ICreateInstallerEvent
+    {
+        string EventName { get;}
+
+        void CloseEvent();
+    }
+}
