@@ -468,6 +468,30 @@ namespace IXVEVO.InstallManager.CSI
         #region System Checks Support
 
         /// <summary>
+        /// The system check classifications that hold for the current system.
+        /// </summary>
+        public List<SystemCheckClassificationType> SystemChecks
+        {
+            get
+            {
+                var systemChecks = new List<SystemCheckClassificationType>();
+                if (m_systemChecksManager.IsCurrentSystemBlocked())
+                {
+                    systemChecks.Add(SystemCheckClassificationType.Blocked);
+                }
+                if (m_systemChecksManager.IsCurrentSystemSupported())
+                {
+                    systemChecks.Add(SystemCheckClassificationType.Supported);
+                }
+                if (m_systemChecksManager.IsCurrentSystemMinimumOnly())
+                {
+                    systemChecks.Add(SystemCheckClassificationType.MinimumOnly);
+                }
+                return systemChecks;
+            }
+        }
+
+        /// <summary>
         /// Flag to determine if the installer has determined a minimum install is required.
         /// </summary>
         public bool IsMinimumInstall

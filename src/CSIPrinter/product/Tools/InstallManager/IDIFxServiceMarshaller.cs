@@ -24,4 +24,8 @@ namespace IXVEVO.InstallManager.CSI
         [OperationContract]
         bool CheckStatus();   
     }
+
+    public interface IDIFxServiceMarshallerChannel : IDIFxServiceMarshaller, IClientChannel
+    {
+    }
 }

@@ -14,5 +14,10 @@ namespace IXVEVO.InstallManager.CSI
 
     }
 
+    static int Main(string[] args)
+    {
+      return 0;
+    }
+
   }
 }

@@ -10,8 +10,8 @@ namespace IXVEVO.InstallManager.CSI
   {
     private ILogger m_logger;
     private IServiceMarshallerProcessManager m_serviceMarshallerProcessManager;
-    private IDIFxServiceMarshaller m_difxServiceProxy;
-    private ChannelFactory<IDIFxServiceMarshaller> m_difxServicePipeFactory;
+    private IDIFxServiceMarshallerChannel m_difxServiceProxy;
+    private ChannelFactory<IDIFxServiceMarshallerChannel> m_difxServicePipeFactory;
     private string m_eventName;
     TimeSpan m_timeOut = new TimeSpan(0, 8, 0);
     private int m_channelRetryTimeout = 40;
@@ -89,8 +89,8 @@ namespace IXVEVO.InstallManager.CSI
 
     public void CreateChannel()
     {
-      var binding = new NetNamedPipeBinding();
-      m_difxServicePipeFactory = new ChannelFactory<IDIFxServiceMarshaller>(binding,
+      var binding = new NetNamedPipeBinding { TransferMode = TransferMode.Streamed };
+      m_difxServicePipeFactory = new ChannelFactory<IDIFxServiceMarshallerChannel>(binding,
                                                           new EndpointAddress("net.pipe://localhost/DIFxService"));
 
       m_logger.LogInfo("Creating Channel", LogCat.INSTALLDRIVERS);

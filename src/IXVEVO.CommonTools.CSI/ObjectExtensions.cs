@@ -1,0 +1,15 @@
+namespace IXVEVO.CommonTools.CSI
+{
+    public static class ObjectExtensions
+    {
+        public static bool IsNotNull(this object value)
+        {
+            return value != null;
+        }
+
+        public static bool IsNull(this object value)
+        {
+            return value == null;
+        }
+    }
+}

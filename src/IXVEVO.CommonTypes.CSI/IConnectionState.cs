@@ -1,0 +1,7 @@
+namespace IXVEVO.CommonTypes.CSI
+{
+    public interface IConnectionState
+    {
+        void SetState(ConnectionStatusType state);
+    }
+}
