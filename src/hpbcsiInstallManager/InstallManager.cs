@@ -17,6 +17,8 @@ namespace IXVEVO.InstallManager.CSI
     /// <summary>
     /// Class for interfacing with an installer application in upper layer.
     /// </summary>
+    [ServiceContract]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class InstallManager : IInstallManager
     {
         #region Private Constants
@@ -1082,6 +1084,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Queried when a user error is generated (alert custom error dialog).
         /// </summary>
         /// <returns> Title as string.</returns>
+        [OperationContract]
         public string GetUserErrorTitle()
         {
             m_logger.LogInfo("Entry.", LogCat.InstallManager);
@@ -1092,6 +1095,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Queried when a user error is generated (alert).
         /// </summary>
         /// <returns> Error text as a string array.</returns>
+        [OperationContract]
         public List<string> GetUserErrors()
         {
             m_logger.LogInfo("Entry.", LogCat.InstallManager);
@@ -1101,6 +1105,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <summary>
         /// Queried when a user error is generated (alert closing).
         /// </summary>
+        [OperationContract]
         public void ClearUserErrors()
         {
             m_logger.LogInfo("Entry.", LogCat.InstallManager);
@@ -1296,6 +1301,7 @@ namespace IXVEVO.InstallManager.CSI
         ///
         /// PASS:  The Initialize() method has been called previously.<br/>
         /// </returns>
+        [OperationContract]
         public ReturnStatusType Initialize()
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -1437,6 +1443,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Method for user to set the user error.
         /// </summary>
         /// <param name="userError"> UserError type.</param>
+        [OperationContract]
         public void SetUserError(UserError userError)
         {
             m_userErrors.SetError(userError);
@@ -1448,6 +1455,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <returns> Status type of task.</returns>
         /// <remarks>The returned status value from the ConnectionManager object.</remarks>
+        [OperationContract]
         public ReturnStatusType SuppressPnPEvents()
         {
             m_logger.LogInfo("Entry.", LogCat.InstallManager);
@@ -1472,6 +1480,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <returns> Status type of task.</returns>
         /// <remarks>The returned status value from the ConnectionManager object.</remarks>
+        [OperationContract]
         public ReturnStatusType UnSuppressPnPEvents()
         {
             m_logger.LogInfo("Entry.", LogCat.InstallManager);
@@ -1495,6 +1504,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Determine whether or not a supported device is connected on USB.
         /// </summary>
         /// <returns> True if the connection manager reports a supported device on USB.</returns>
+        [OperationContract]
         public bool IsSupportedDeviceConnectedOnUSB()
         {
             m_logger.LogInfo("Entry.", LogCat.InstallManager);
@@ -1513,6 +1523,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <summary>
         /// Returns true if smart install device is plugged in
         /// </summary>
+        [OperationContract]
         public bool IsSmartInstallDeviceConnected(bool recheck)
         {
             if (!m_isSmartInstallDeviceConnectedInitialized || recheck)
@@ -1543,6 +1554,7 @@ namespace IXVEVO.InstallManager.CSI
         /// FAILED:  An error condition has prevented the successful completion of the system checks.<br/>
         /// INPROGRESS:  System checks were launched in a new thread, and are currently running on a separate thread.  This return value will also call a SystemChecksComplete event.
         /// </returns>
+        [OperationContract]
         public ReturnStatusType RunSystemChecks(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -1611,6 +1623,7 @@ namespace IXVEVO.InstallManager.CSI
         /// INPROGRESS:  System checks were launched in a new thread, and are currently running on a separate thread.
         /// </remarks>
         /// </returns>
+        [OperationContract]
         public ReturnStatusType PrepareToInstall(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -1669,6 +1682,7 @@ namespace IXVEVO.InstallManager.CSI
         /// with which we will install.
         /// </summary>
         /// <returns>PnP has been successfully initiated</returns>
+        [OperationContract]
         public ReturnStatusType ListenForPnPEvents()
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -1694,6 +1708,7 @@ namespace IXVEVO.InstallManager.CSI
         /// to install.
         /// </summary>
         /// <returns>PnP has been successfully stopped</returns>
+        [OperationContract]
         public ReturnStatusType StopListeningForPnPEvents()
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -1722,6 +1737,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <param name="inputString">Input string passed on to the device discovery.</param>
         /// <param name="discoveryType">Type of discovery to be run.</param>
         /// <returns>The status returned by the connection manager when starting discovery.</returns>
+        [OperationContract]
         public ReturnStatusType StartNetworkDeviceDiscovery(string searchString, string inputString, DeviceDiscoveryType discoveryType)
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -1747,6 +1763,7 @@ namespace IXVEVO.InstallManager.CSI
         /// WARNING:  I wasn't able to stop it, but I'm pretty sure it has stopped.<br/>
         /// INPROGRESS:  Not applicable since <remarks>StartNetworkDeviceDiscovery()</remarks> is asynchronous.
         /// </returns>
+        [OperationContract]
         public ReturnStatusType StopNetworkDeviceDiscovery()
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -1763,6 +1780,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Get the list of network devices that were last discovered by ConnectManager.
         /// </summary>
         /// <returns>The list of discovered network devices.</returns>
+        [OperationContract]
         public List<Installer_NetworkPrinter> GetDiscoveredNetworkDevices()
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -1793,6 +1811,7 @@ namespace IXVEVO.InstallManager.CSI
         /// WARNING:  N/A.<br/>
         /// INPROGRESS:  not possible here...synchronous<br/>
         /// </returns>
+        [OperationContract]
         public ReturnStatusType GetIPv6Addresses(Installer_NetworkPrinter networkDevice)
         {
             m_logger.LogInfo("Entry.", LogCat.InstallManager);
@@ -1812,6 +1831,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="ipAddress">The ip address string.</param>
         /// <returns>True or False, the ip address is valid.</returns>
+        [OperationContract]
         public bool IsValidIPAddress(string ipAddress)
         {
             if (m_isInitialized)
@@ -1826,6 +1846,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="ipv6Address">The ipv6 address string.</param>
         /// <returns>True or False, the ipv6 address is valid.</returns>
+        [OperationContract]
         public bool IsValidIPv6Address(string ipv6Address)
         {
             if (m_isInitialized)
@@ -1840,6 +1861,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="hostname">The string of the ip address hostname potential.</param>
         /// <returns>True or False, the hostname is valid.</returns>
+        [OperationContract]
         public bool IsValidIPHostname(string hostname)
         {
             if (m_isInitialized)
@@ -1854,6 +1876,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="macAddress">The string of the Mac Address to validate.</param>
         /// <returns>True or False, the mac address is valid.</returns>
+        [OperationContract]
         public bool IsValidMACAddress(string macAddress)
         {
 
@@ -1874,6 +1897,7 @@ namespace IXVEVO.InstallManager.CSI
         /// PASS:  The print path was built and handed to the PDU manager.<br/>
         /// FAILED:  The print path could not be built.<br/>
         /// </returns>
+        [OperationContract]
         public ReturnStatusType BuildNetworkPrintPath(Installer_NetworkPrinter networkDevice)
         {
             m_logger.LogInfo("Entry.", LogCat.InstallManager);
@@ -1920,6 +1944,7 @@ namespace IXVEVO.InstallManager.CSI
         /// WARNING:  The installation completed, but with some issues, such as Service was not Stopped, or USB Print Port already existed...<br/>
         /// INPROGRESS:  The installation is ongoing on a separate thread.
         /// </returns>
+        [OperationContract]
         public ReturnStatusType Install(bool launchOnNewThread, Installer_NetworkPrinter networkPrinter)
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -2090,6 +2115,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <param name="launchOnNewThread"> Set to true, to run system checks on a new thread. 
         /// Otherwise, the thread launching the system checks will block until complete.</param>
         /// <returns></returns>
+        [OperationContract]
         public ReturnStatusType PostInstall(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -2133,6 +2159,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <param name="launchOnNewThread"> Set to true, to run system checks on a new thread. 
         /// Otherwise, the thread launching the system checks will block until complete.</param>
         /// <returns> MigrationCompletionStatus (see Manager Interface for details).</returns>
+        [OperationContract]
         public ReturnStatusType Cleanup(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -2191,6 +2218,7 @@ namespace IXVEVO.InstallManager.CSI
             throw new Exception("InstallManager not initialized.  Call Initialize() before accessing.");
         }
 
+        [OperationContract]
         public ReturnStatusType UninstallUSBSOWPrintQueue()
         {
             var statusinEventData = new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 30, 100);
@@ -2211,6 +2239,7 @@ namespace IXVEVO.InstallManager.CSI
 
         }
 
+        [OperationContract]
         public ReturnStatusType UninstallPrintQueues()
         {
             var statusinEventData = new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 30, 100);
@@ -2233,6 +2262,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="launchOnNewThread"> Set to true, to run system checks on a new thread.  Otherwise, the thread launching the system checks will block until complete.</param>
         /// <returns></returns>
+        [OperationContract]
         public ReturnStatusType Uninstall(bool launchOnNewThread)
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -2304,6 +2334,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Method to remove all USB End Points from the system.
         /// </summary>
         /// <returns></returns>
+        [OperationContract]
         public ReturnStatusType RemoveAllUSBEndPoints()
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -2317,6 +2348,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Smart Install devices.
         /// </summary>
         /// <returns></returns>
+        [OperationContract]
         public ReturnStatusType RemovePrintEndPointsForSmartInstall()
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -2333,6 +2365,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="delaySeconds">Time to delay requested reboot in seconds.</param>
         /// <returns>A return status describing issues with this reboot request (success or failed).</returns>
+        [OperationContract]
         public ReturnStatusType RebootNow(uint delaySeconds)
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -2362,6 +2395,7 @@ namespace IXVEVO.InstallManager.CSI
         /// aborted immediately due to some critical user error.
         /// </summary>
         /// <returns>A return status describing issues with this cancel request (success, failed, or success with warning).</returns>
+        [OperationContract]
         public ReturnStatusType Cancel()
         {
             m_logger.LogError("))) Cancel Initiated...", LogCat.InstallManager);
@@ -2438,6 +2472,7 @@ namespace IXVEVO.InstallManager.CSI
             }
             throw new Exception("InstallManager not initialized.  Call Initialize() before accessing.");
         }
+        [OperationContract]
         public ReturnStatusType ReLockPort()
         {
             if (m_isInitialized)
@@ -2447,6 +2482,7 @@ namespace IXVEVO.InstallManager.CSI
             throw new Exception("InstallManager not initialized.  Call Initialize() before accessing.");
         }
 
+        [OperationContract]
         public ReturnStatusType TurnOnRadio()
         {
             if (m_isInitialized)
@@ -2460,6 +2496,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Get the list of all access points discovered.
         /// </summary>
         /// <returns>The list of discovered access points.</returns>
+        [OperationContract]
         public List<WiFiNetworkArchitecture> GetDiscoveredWifiNetworks()
         {
             m_logger.LogInfo("))) Entry.", LogCat.InstallManager);
@@ -2476,6 +2513,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="ssid">The ssid on which to filter</param>
         /// <returns>The list of network architectures that have a matching ssid</returns>
+        [OperationContract]
         public List<WiFiNetworkArchitecture> GetWifiNetworksWithSSID(string ssid)
         {
             if (m_isInitialized)
@@ -2489,6 +2527,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Method to get the current print device / licensed WLAN adapter network attributes.
         /// </summary>
         /// <returns>Network device filled in with network attributes found on the device.</returns>
+        [OperationContract]
         public Installer_NetworkPrinter GetDeviceNetworkAttributes()
         {
             if (m_isInitialized)
@@ -2504,6 +2543,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="accessPointCredentials">Credentials for communicating with the access point.</param>
         /// <returns>ReturnStatusType value for failure, success, or warning.</returns>
+        [OperationContract]
         public ReturnStatusType AssociateWithANetwork(WiFiNetworkArchitecture accessPointCredentials)
         {
             if (m_isInitialized)
@@ -2517,6 +2557,7 @@ namespace IXVEVO.InstallManager.CSI
         /// Return the VSA codes currently loaded on the system.
         /// </summary>
         /// <returns>VSA Code and their desctiptions.</returns>
+        [OperationContract]
         public List<WirelessVSACode> GetVSACodes()
         {
             if (m_isInitialized)
@@ -2534,6 +2575,7 @@ namespace IXVEVO.InstallManager.CSI
         /// <summary>
         /// Sets the Current WiFi Network information into the Install Manager from the Connection Manager.
         /// </summary>
+        [OperationContract]
         public void SetCurrentWiFiNetwork()
         {
             if (!m_isInitialized)
@@ -2552,6 +2594,7 @@ namespace IXVEVO.InstallManager.CSI
         /// </summary>
         /// <param name="name">Name of the help launch item in the InstallerConfig.</param>
         /// <returns>A help launch item object.</returns>
+        [OperationContract]
         public LaunchActionItem GetHelpItem(string name)
         {
             if (m_installerConfig.InstallationInfo.IsNotNull())
@@ -2580,6 +2623,7 @@ namespace IXVEVO.InstallManager.CSI
         /// the printer easier to use.
         /// </summary>
         /// <returns></returns>
+        [OperationContract]
         public bool SwitchConnectedSmartInstallDevice()
         {
             return m_deviceSwitchMarshaller.SwitchConnectedSmartInstallDevice(GetUniqueVidPids());
@@ -2592,6 +2636,7 @@ namespace IXVEVO.InstallManager.CSI
         /// to connect to the printer with this fact that we are hot swapping... Just mark 
         /// the property, so we do not incorrectly convey the status of affairs...
         /// </summary>
+        [OperationContract]
         public void DisconnectSmartInstallDevice()
         {
             m_isSmartInstallDeviceConnected = false;
