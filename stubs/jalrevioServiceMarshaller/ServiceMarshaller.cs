@@ -29,7 +29,12 @@ namespace IXVEVO.InstallManager.CSI
             host.Open();
             Console.WriteLine("Listening at net.pipe://localhost/DIFxService");
 
-            m_shutdownRequested.WaitOne();
+            // The helper lives as long as the installer that started it: it ends when asked or when that
+            // process is gone (its parent, read from /proc on this machine).
+            string parentProcess = "/proc/" + File.ReadAllText("/proc/self/stat").Split(')')[1].Split(' ')[2];
+            while (!m_shutdownRequested.WaitOne(1000) && Directory.Exists(parentProcess))
+            {
+            }
             // Let the reply to ShutdownService go out before closing.
             Thread.Sleep(500);
             try
