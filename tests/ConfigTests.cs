@@ -37,7 +37,7 @@ namespace IXVEVO.InstallManager.Tests
                 Assert.Empty(driver.DependentUponPDU);
                 Assert.Empty(driver.PostInstallActions);
                 Assert.Equal("0 cleanup PrintDriver", driver.CleanupAction.Arguments);
-                Assert.Equal(new[] { "PrintDriver" }, config.PDUItems.Single(p => p.PDUName == "Toolbox").DependentUponPDU);
+                Assert.Equal(new[] { "ToolboxRuntime" }, config.PDUItems.Single(p => p.PDUName == "Toolbox").DependentUponPDU);
                 Assert.Null(config.PDUItems.Single(p => p.PDUName == "Toolbar").InstallAction);
                 var registration = config.PDUItems.Single(p => p.PDUName == "ProductRegistration");
                 Assert.True(registration.PostInstallActions.Single().VisibleOnReconfig);

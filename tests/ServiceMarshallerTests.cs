@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Threading;
 using IXVEVO.CommonTools.CSI;
@@ -36,7 +35,7 @@ namespace IXVEVO.InstallManager.Tests
                 finally
                 {
                     client.ShutDownServiceMarshaller();
-                    WaitForHelperToEnd();
+                    InstallerFolder.WaitForHelperToEnd();
                 }
             }
         }
@@ -48,11 +47,11 @@ namespace IXVEVO.InstallManager.Tests
             {
                 DIFxServiceClient client = StartHelper(folder);
                 Assert.Equal("", client.DIFxDriverPackageGetPath(Inf));
-                Assert.True(HelperIsRunning());
+                Assert.NotEmpty(InstallerFolder.HelperProcesses());
 
                 client.ShutDownServiceMarshaller();
 
-                Assert.True(WaitForHelperToEnd(), "jalrevioServiceMarshaller is still running");
+                Assert.True(InstallerFolder.WaitForHelperToEnd(), "jalrevioServiceMarshaller is still running");
                 Assert.DoesNotContain("Attempting to Kill", folder.Read("test.log"));
             }
         }
@@ -63,39 +62,6 @@ namespace IXVEVO.InstallManager.Tests
             var client = new DIFxServiceClient(logger, new ServiceMarshallerProcessManager(logger));
             Assert.True(client.StartServiceMarshaller("IXVEVOInstallerEvent"));
             return client;
-        }
-
-        private static bool WaitForHelperToEnd()
-        {
-            for (int i = 0; i < 60; i++)
-            {
-                if (!HelperIsRunning())
-                {
-                    return true;
-                }
-                Thread.Sleep(500);
-            }
-            return false;
-        }
-
-        // Mono runs the helper as "mono-sgen jalrevioServiceMarshaller.exe ...", so it has no process of
-        // that name: look for it in the command lines.
-        private static bool HelperIsRunning()
-        {
-            foreach (string dir in Directory.GetDirectories("/proc"))
-            {
-                try
-                {
-                    if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains("jalrevioServiceMarshaller.exe"))
-                    {
-                        return true;
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }
-            return false;
         }
     }
 }
