@@ -102,24 +102,21 @@ namespace IXVEVO.PDUObjects.CSI
 
         public ReturnStatusType PrepareToInstall()
         {
-            ReturnStatusType status = ReturnStatusType.OK;
             IncludeToolbar = false;
-            foreach (InstallablePDU pdu in PDUList)
+            return RunStep(StatusEventType.PrepareToInstall, pdu => true, pdu =>
             {
-                ReturnStatusType pduStatus = ReturnStatusType.OK;
-                if (pdu.IsSelected)
+                if (!pdu.IsSelected)
                 {
-                    IncludeToolbar |= pdu.IsToolbar;
-                    if (!string.IsNullOrEmpty(pdu.DriverInf))
-                    {
-                        int result = m_difxServiceClient.DIFxDriverPackagePreInstall(Path.GetFullPath(pdu.DriverInf));
-                        pduStatus = result == 0 ? ReturnStatusType.OK : ReturnStatusType.NotOK;
-                    }
+                    return ReturnStatusType.OK;
                 }
-                status = Worst(status, pduStatus);
-                FireStatusEvent(StatusEventType.PrepareToInstall, pdu, pduStatus);
-            }
-            return status;
+                IncludeToolbar |= pdu.IsToolbar;
+                if (string.IsNullOrEmpty(pdu.DriverInf))
+                {
+                    return ReturnStatusType.OK;
+                }
+                int result = m_difxServiceClient.DIFxDriverPackagePreInstall(Path.GetFullPath(pdu.DriverInf));
+                return result == 0 ? ReturnStatusType.OK : ReturnStatusType.NotOK;
+            });
         }
 
         /// <summary>
@@ -127,27 +124,20 @@ namespace IXVEVO.PDUObjects.CSI
         /// </summary>
         public ReturnStatusType Install(Installer_NetworkPrinterPort printerPort, bool critical)
         {
-            ReturnStatusType status = ReturnStatusType.OK;
             string portName = printerPort == null ? null : printerPort.PortName;
-            foreach (InstallablePDU pdu in PDUList)
+            return RunStep(StatusEventType.InstallAction, pdu => pdu.IsCritical == critical, pdu =>
             {
-                if (pdu.IsCritical != critical)
+                if (!pdu.IsSelected || pdu.InstallAction == null)
                 {
-                    continue;
+                    return ReturnStatusType.OK;
                 }
-                ReturnStatusType pduStatus = ReturnStatusType.OK;
-                if (pdu.IsSelected && pdu.InstallAction != null)
+                ReturnStatusType status = RunAction(pdu.InstallAction, portName, pdu.PrintDriverModelName, ConnectionType);
+                if (status == ReturnStatusType.OK && !m_installedPDUs.Contains(pdu.PDUName))
                 {
-                    pduStatus = RunAction(pdu.InstallAction, portName, pdu.PrintDriverModelName, ConnectionType);
-                    if (pduStatus == ReturnStatusType.OK && !m_installedPDUs.Contains(pdu.PDUName))
-                    {
-                        m_installedPDUs.Add(pdu.PDUName);
-                    }
+                    m_installedPDUs.Add(pdu.PDUName);
                 }
-                status = Worst(status, pduStatus);
-                FireStatusEvent(StatusEventType.InstallAction, pdu, pduStatus);
-            }
-            return status;
+                return status;
+            });
         }
 
         /// <summary>
@@ -156,42 +146,27 @@ namespace IXVEVO.PDUObjects.CSI
         /// </summary>
         public ReturnStatusType PostInstall()
         {
-            ReturnStatusType status = ReturnStatusType.OK;
-            foreach (InstallablePDU pdu in PDUList)
+            return RunStep(StatusEventType.PostInstall,
+                           pdu => pdu.IsCustomerVisiblePostInstall && pdu.IsSelected && pdu.PostInstallActions != null, pdu =>
             {
-                if (!pdu.IsCustomerVisiblePostInstall || !pdu.IsSelected || pdu.PostInstallActions == null)
-                {
-                    continue;
-                }
-                ReturnStatusType pduStatus = ReturnStatusType.OK;
+                ReturnStatusType status = ReturnStatusType.OK;
                 foreach (PDUEngineActionItem action in pdu.PostInstallActions)
                 {
-                    if ((IsReConnect || IsWirelessReConfig) && !action.VisibleOnReconfig)
+                    if (action.VisibleOnReconfig || !(IsReConnect || IsWirelessReConfig))
                     {
-                        continue;
+                        status = Worst(status, RunAction(action, USBPortName, pdu.PrintDriverModelName, CurrentConnection));
                     }
-                    pduStatus = Worst(pduStatus, RunAction(action, USBPortName, pdu.PrintDriverModelName, CurrentConnection));
                 }
-                status = Worst(status, pduStatus);
-                FireStatusEvent(StatusEventType.PostInstall, pdu, pduStatus);
-            }
-            return status;
+                return status;
+            });
         }
 
         public ReturnStatusType Cleanup()
         {
-            ReturnStatusType status = ReturnStatusType.OK;
-            foreach (InstallablePDU pdu in PDUList)
-            {
-                ReturnStatusType pduStatus = ReturnStatusType.OK;
-                if (pdu.IsSelected && pdu.CleanupAction != null)
-                {
-                    pduStatus = RunAction(pdu.CleanupAction, USBPortName, pdu.PrintDriverModelName, CurrentConnection);
-                }
-                status = Worst(status, pduStatus);
-                FireStatusEvent(StatusEventType.CleanupAction, pdu, pduStatus);
-            }
-            return status;
+            return RunStep(StatusEventType.CleanupAction, pdu => true, pdu =>
+                pdu.IsSelected && pdu.CleanupAction != null
+                    ? RunAction(pdu.CleanupAction, USBPortName, pdu.PrintDriverModelName, CurrentConnection)
+                    : ReturnStatusType.OK);
         }
 
         /// <summary>
@@ -199,24 +174,21 @@ namespace IXVEVO.PDUObjects.CSI
         /// </summary>
         public ReturnStatusType Uninstall()
         {
-            ReturnStatusType status = ReturnStatusType.OK;
-            foreach (InstallablePDU pdu in PDUList)
+            return RunStep(StatusEventType.UninstallAction, pdu => true, pdu =>
             {
-                ReturnStatusType pduStatus = ReturnStatusType.OK;
+                ReturnStatusType status = ReturnStatusType.OK;
                 if (pdu.UninstallAction != null)
                 {
-                    pduStatus = RunAction(pdu.UninstallAction, USBPortName, pdu.PrintDriverModelName, CurrentConnection);
+                    status = RunAction(pdu.UninstallAction, USBPortName, pdu.PrintDriverModelName, CurrentConnection);
                 }
                 if (!string.IsNullOrEmpty(pdu.DriverInf))
                 {
                     int result = m_difxServiceClient.DIFxDriverPackageUninstall(Path.GetFullPath(pdu.DriverInf));
-                    pduStatus = Worst(pduStatus, result == 0 ? ReturnStatusType.OK : ReturnStatusType.NotOK);
+                    status = Worst(status, result == 0 ? ReturnStatusType.OK : ReturnStatusType.NotOK);
                 }
                 m_installedPDUs.Remove(pdu.PDUName);
-                status = Worst(status, pduStatus);
-                FireStatusEvent(StatusEventType.UninstallAction, pdu, pduStatus);
-            }
-            return status;
+                return status;
+            });
         }
 
         public ReturnStatusType UninstallPrintQueues(string printDriverModelName)
@@ -282,6 +254,24 @@ namespace IXVEVO.PDUObjects.CSI
                 m_logger.LogError("Could not run " + action.FileName + ": " + ex.Message, LogCat.Install);
                 return ReturnStatusType.NotOK;
             }
+        }
+
+        /// <summary>
+        /// Run a step over the PDUs it takes, raising a StatusEvent of eventType for each; the worst status wins.
+        /// </summary>
+        private ReturnStatusType RunStep(StatusEventType eventType, Func<InstallablePDU, bool> takes, Func<InstallablePDU, ReturnStatusType> step)
+        {
+            ReturnStatusType status = ReturnStatusType.OK;
+            foreach (InstallablePDU pdu in PDUList)
+            {
+                if (takes(pdu))
+                {
+                    ReturnStatusType pduStatus = step(pdu);
+                    status = Worst(status, pduStatus);
+                    FireStatusEvent(eventType, pdu, pduStatus);
+                }
+            }
+            return status;
         }
 
         private static ReturnStatusType Worst(ReturnStatusType first, ReturnStatusType second)
