@@ -58,6 +58,15 @@ namespace IXVEVO.InstallManager.Tests
             }
             using (var folder = new InstallerFolder())
             {
+                // An engine with no PDUs of its type is dropped; the others initialize and the startup switches apply.
+                folder.Edit("InstallerConfig.xml", "</PDUEngines>",
+                            "<PDUEngineItem Name=\"ScannerEngine\" ClassName=\"InstallPDUEngine\" PDUTypeID=\"Scanner\" DateCode=\"20260801\" /></PDUEngines>");
+                IM.InstallManager im = Start(folder, "/HWFirst=true");
+                Assert.Equal(new[] { "PrintDriver", "Toolbox" }, im.InstallFeaturesAvailable.Select(f => f.Name));
+                Assert.True(im.IsHWFirst);
+            }
+            using (var folder = new InstallerFolder())
+            {
                 folder.Edit("InstallerConfig.xml", "ClassName=\"InstallPDUEngine\"", "ClassName=\"UnknownEngine\"");
                 IM.InstallManager im = IM.ClientMain.CreateInstallManager(folder.Path, new string[0]);
                 Assert.Equal(ReturnStatusType.ReturnFailure, im.Initialize());
@@ -96,6 +105,16 @@ namespace IXVEVO.InstallManager.Tests
                 Assert.Equal(ReturnStatusType.ReturnPass, im.RunSystemChecks(false));
                 Assert.True(im.IsForcedMinimumInstall);
                 Assert.Equal(new[] { "PrintDriver" }, im.InstallFeaturesAvailable.Select(f => f.Name));
+            }
+            using (var folder = new InstallerFolder())
+            {
+                folder.Edit("InstallerConfig.xml", "</SystemCheckConditions>", "<MinimumOnlyCondition Name=\"AnyUnix\" /></SystemCheckConditions>");
+                folder.Edit("InstallerConfig.xml", "IsCritical=\"true\" IsCustomerVisibleAtInstall=\"true\" IsSelected=\"true\"",
+                            "IsCritical=\"true\" IsCustomerVisibleAtInstall=\"true\" IsSelected=\"false\"");
+                IM.InstallManager im = Start(folder);
+                im.RunSystemChecks(false);
+                Assert.Equal(new[] { "PrintDriver" }, im.InstallFeaturesAvailable.Select(f => f.Name));
+                Assert.Empty(im.InstallFeaturesSelected);
             }
         }
 
@@ -269,6 +288,14 @@ namespace IXVEVO.InstallManager.Tests
                 Assert.Equal(new[] { "cleanup PrintDriver" }, Actions(folder));
                 Assert.Equal(100, im.CleanupPercentComplete);
             }
+            using (var folder = new InstallerFolder())
+            {
+                // No engine has PDUs of its type: nothing to clean up.
+                folder.Edit("InstallerConfig.xml", "PDUTypeID=\"Printer\" DateCode", "PDUTypeID=\"Scanner\" DateCode");
+                IM.InstallManager im = Start(folder);
+                Assert.Equal(ReturnStatusType.ReturnPass, im.Cleanup(false));
+                Assert.Equal(100, im.CleanupPercentComplete);
+            }
         }
 
         [Fact]
@@ -288,6 +315,11 @@ namespace IXVEVO.InstallManager.Tests
                 Assert.False(im.IsReLaunch);
                 Assert.True(im.IsUninstallComplete);
                 Assert.True(IM.ClientMain.CreateInstallManager(folder.Path, new[] { "/forceduninstall" }).IsForcedUninstall);
+            }
+            using (var folder = new InstallerFolder())
+            {
+                IM.InstallManager im = Start(folder, "/Uninstall");
+                Assert.Equal(ReturnStatusType.ReturnFailure, Await(h => im.UninstallComplete += h, () => im.Uninstall(true)).Status);
             }
         }
 

@@ -3601,7 +3601,7 @@ namespace IXVEVO.InstallManager.CSI
                 RemoveAllUSBEndPoints();
 
                 m_logger.LogInfo("Calling PDU Manager Cleanup()...", LogCat.InstallManager);
-                m_pduManager.Cleanup();
+                returnType = m_pduManager.Cleanup();
             }
             catch (Exception e)
             {
@@ -3631,8 +3631,16 @@ namespace IXVEVO.InstallManager.CSI
             var threadStatus = ReturnStatusType.ReturnPass;
             try
             {
-                m_pduManager.Uninstall();
-                m_connectionManager.Uninstall();
+                threadStatus = m_pduManager.Uninstall();
+                ReturnStatusType cmReturnType = m_connectionManager.Uninstall();
+                if (cmReturnType == ReturnStatusType.ReturnFailure)
+                {
+                    threadStatus = ReturnStatusType.ReturnFailure;
+                }
+                else if (threadStatus == ReturnStatusType.ReturnPass && cmReturnType == ReturnStatusType.ReturnWarning)
+                {
+                    threadStatus = ReturnStatusType.ReturnWarning;
+                }
             }
             catch (Exception e)
             {
@@ -3825,7 +3833,7 @@ namespace IXVEVO.InstallManager.CSI
                     InstallFeaturesAvailable = tempHoldMfpCvf;
                 }
             }
-            tempHoldMfpCvf.Clear();
+            tempHoldMfpCvf = new List<CustomerVisibleFeature>();
 
             // Handle only the critical selected SOWs
             if (InstallFeaturesSelected != null)

@@ -878,6 +878,7 @@ namespace IXVEVO.InstallManager.CSI
             {
                 CleanUpUnusedPDUEngines(pduEnginesToRemove);
                 BuildFeatureList();
+                actStatus = ReturnStatusType.OK;
             }
 
             return actStatus;
@@ -1157,14 +1158,14 @@ namespace IXVEVO.InstallManager.CSI
                             // found.  So we'll first verify that all dependencies are found and only do
                             // the adds if they are,
 
-                            bool okToAdd = true;
+                            bool okToAdd = inspdu.DependentUponPDU.TrueForAll(installablePDUNameMap.ContainsKey);
 
                             foreach (string name in inspdu.DependentUponPDU)
                             {
                                 if (installablePDUNameMap.ContainsKey(name))
                                 {
                                     InstallablePDU drivpdu = installablePDUNameMap[name];
-                                    if (!finalListOfPDUsToInstall.Contains(drivpdu))
+                                    if (okToAdd && !finalListOfPDUsToInstall.Contains(drivpdu))
                                     {
                                         drivpdu.IsSelected = true;
                                         finalListOfPDUsToInstall.Add(drivpdu);
@@ -1366,7 +1367,7 @@ namespace IXVEVO.InstallManager.CSI
         private int ComputePercentComplete(int stepsComplete, int numSteps)
         {
             int percentComplete = 5;
-            int raw = (100 * stepsComplete) / numSteps;
+            int raw = numSteps > 0 ? (100 * stepsComplete) / numSteps : 100;
 
             if (raw > 100)
             {
