@@ -6,7 +6,7 @@ namespace IXVEVO.InstallTools.CSI
 {
     public class FileManipulator : IFileManipulator
     {
-        private const string RunOnceExKey = @"Software\Microsoft\Windows\CurrentVersion\RunOnceEx";
+        private const string RunOnceExKey = @"Software\Microsoft\Windows\CurrentVersion\RunOnceEx\0001";
 
         private readonly ILogger m_logger;
 

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using IXVEVO.CommonTools.CSI;
 using System.Threading;
 using System.ComponentModel;
+using System.Text;
 
 namespace IXVEVO.InstallManager.CSI
 {
@@ -10,6 +11,7 @@ namespace IXVEVO.InstallManager.CSI
     {
         private const string m_serviceName = "jalrevioServiceMarshaller";
         private Process m_serviceProcess;
+        private readonly StringBuilder m_serviceOutput = new StringBuilder();
         private enum ServiceMarshallerState
         {
             Started,
@@ -108,6 +110,11 @@ namespace IXVEVO.InstallManager.CSI
 
                     if (started)
                     {
+                        // Drain both streams while it runs, so that it never blocks writing to a full pipe.
+                        m_serviceProcess.OutputDataReceived += OnServiceOutput;
+                        m_serviceProcess.ErrorDataReceived += OnServiceOutput;
+                        m_serviceProcess.BeginOutputReadLine();
+                        m_serviceProcess.BeginErrorReadLine();
                         m_smState = ServiceMarshallerState.Started;
                     }                   
                 }
@@ -132,6 +139,14 @@ namespace IXVEVO.InstallManager.CSI
             m_smpmThread = new Thread(WatchForServiceShutDown);
             m_smpmThread.Start();
             m_logger.LogInfo("ShutDownServiceMarshaller Started with Timeout " + m_numberOfSecondsBeforeKill, LogCat.INSTALL);
+        }
+
+        private void OnServiceOutput(object sender, DataReceivedEventArgs e)
+        {
+            lock (m_serviceOutput)
+            {
+                m_serviceOutput.AppendLine(e.Data);
+            }
         }
 
         private void WatchForServiceShutDown()
@@ -159,7 +174,12 @@ namespace IXVEVO.InstallManager.CSI
                     }
                 }
                 m_logger.LogInfo("Service Output: ", LogCat.INSTALL);
-                m_logger.LogInfo(Environment.NewLine + m_serviceProcess.StandardOutput.ReadToEnd(), LogCat.INSTALL);
+                m_serviceProcess.WaitForExit();
+                lock (m_serviceOutput)
+                {
+                    m_logger.LogInfo(Environment.NewLine + m_serviceOutput, LogCat.INSTALL);
+                    m_serviceOutput.Clear();
+                }
                 m_logger.LogInfo("ServiceStopped",LogCat.INSTALL);
                 m_smState = ServiceMarshallerState.Stopped;
             }

@@ -77,6 +77,7 @@ namespace IXVEVO.InstallManager.CSI
         if(m_difxServiceProxy.State == CommunicationState.Faulted)
         {
           m_logger.LogInfo("Oops, channel is faulted, recreating", LogCat.INSTALLDRIVERS);
+          m_difxServiceProxy.Abort();
           m_difxServiceProxy = m_difxServicePipeFactory.CreateChannel();
           m_difxServiceProxy.OperationTimeout = m_timeOut;
           m_logger.LogInfo("Channel is fixed", LogCat.INSTALLDRIVERS);
@@ -90,6 +91,7 @@ namespace IXVEVO.InstallManager.CSI
     public void CreateChannel()
     {
       var binding = new NetNamedPipeBinding { TransferMode = TransferMode.Streamed };
+      m_difxServicePipeFactory?.Abort();
       m_difxServicePipeFactory = new ChannelFactory<IDIFxServiceMarshallerChannel>(binding,
                                                           new EndpointAddress("net.pipe://localhost/DIFxService"));
 
@@ -113,6 +115,8 @@ namespace IXVEVO.InstallManager.CSI
       {
         m_difxServiceProxy.ShutdownService();
         m_logger.LogInfo("Shutdown Sent", LogCat.INSTALLDRIVERS);
+        m_difxServiceProxy.Close();
+        m_difxServicePipeFactory.Close();
       }
       catch(CommunicationObjectFaultedException ex)
       {

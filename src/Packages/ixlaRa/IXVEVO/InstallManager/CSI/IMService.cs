@@ -36,6 +36,7 @@ namespace IXVEVO.InstallManager.CSI
       host.Open();
       MessageBox.Show("Click OK to terminate.", "IMService is active!", MessageBoxButtons.OK,
                                  MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+      host.Close();
       return (0);
     }
 
