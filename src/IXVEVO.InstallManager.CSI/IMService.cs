@@ -19,7 +19,6 @@ namespace IXVEVO.InstallManager.CSI
     public int Start()
     {
       // create the ServiceHost
-      Type imType = typeof(InstallManager);
       ServiceHost host = new ServiceHost(
         m_installManager,
         new Uri[] { new Uri("http://localhost:8080/") });
@@ -28,7 +27,7 @@ namespace IXVEVO.InstallManager.CSI
       mBehave.HttpGetEnabled = true;
       host.Description.Behaviors.Add(mBehave);
 
-      host.AddServiceEndpoint(imType, new BasicHttpBinding(), "IMService");
+      host.AddServiceEndpoint(typeof(InstallManager), new BasicHttpBinding(), "IMService");
 
       host.AddServiceEndpoint(typeof(IMetadataExchange),
                               new BasicHttpBinding(),

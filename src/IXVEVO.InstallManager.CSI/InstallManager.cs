@@ -1956,8 +1956,7 @@ namespace IXVEVO.InstallManager.CSI
 
                 // Set up the progress event
                 m_installPercentComplete = 0;
-                var statusinEventData = new StatusEventData(StatusEventType.Install, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 0, 0, 0);
-                FireStatusEvent("Install", statusinEventData);
+                FireStatusEvent("Install", new StatusEventData(StatusEventType.Install, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 0, 0, 0));
 
                 //Stop the service marshaller...we don't need it anymore, and we'll fail to uninstall some things
                 //When we revert to native system...such as the printer driver and print port.
@@ -2221,18 +2220,15 @@ namespace IXVEVO.InstallManager.CSI
         [OperationContract]
         public ReturnStatusType UninstallUSBSOWPrintQueue()
         {
-            var statusinEventData = new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 30, 100);
-            FireStatusEvent(null, statusinEventData);
+            FireStatusEvent(null, new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 30, 100));
             string portName = m_connectionManager.CurrentPrinterUSBPortName;
             ReturnStatusType returnType = m_pduManager.UninstallUSBSOWPrinter(portName);
             m_logger.LogInfo("))) UninstallUSBSOWPrinter: " + returnType, LogCat.InstallManager);
 
-            var statusinEventData1 = new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 60, 100);
-            FireStatusEvent(null, statusinEventData1);
+            FireStatusEvent(null, new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 60, 100));
 
             returnType = m_connectionManager.RemoveUSBSOWIOStack();
-            var statusinEventData2 = new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 90, 100);
-            FireStatusEvent(null, statusinEventData2);
+            FireStatusEvent(null, new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 90, 100));
             m_logger.LogInfo("))) RemoveUSBSOWIOStack: " + returnType, LogCat.InstallManager);
 
             return ReturnStatusType.ReturnPass;
@@ -2242,16 +2238,13 @@ namespace IXVEVO.InstallManager.CSI
         [OperationContract]
         public ReturnStatusType UninstallPrintQueues()
         {
-            var statusinEventData = new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 30, 100);
-            FireStatusEvent(null, statusinEventData);
+            FireStatusEvent(null, new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 30, 100));
             ReturnStatusType returnType = m_pduManager.UninstallPrintQueues();
             m_logger.LogInfo("))) UninstallPrintQueues: " + returnType, LogCat.InstallManager);
 
-            var statusinEventData1 = new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 60, 100);
-            FireStatusEvent(null, statusinEventData1);
+            FireStatusEvent(null, new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 60, 100));
 
-            var statusinEventData2 = new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 90, 100);
-            FireStatusEvent(null, statusinEventData2);
+            FireStatusEvent(null, new StatusEventData(StatusEventType.UninstallPrintQueue, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 1, 90, 100));
 
             return ReturnStatusType.ReturnPass;
 
@@ -3369,8 +3362,7 @@ namespace IXVEVO.InstallManager.CSI
                 }
             }
            
-            var statusinEventData = new StatusEventData(m_threadType, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 0, 0, 0);
-            FireStatusEvent(m_threadType.ToString(), statusinEventData);
+            FireStatusEvent(m_threadType.ToString(), new StatusEventData(m_threadType, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 0, 0, 0));
         }
 
         /// <summary>
@@ -3386,14 +3378,14 @@ namespace IXVEVO.InstallManager.CSI
                 // move the bar a bit to indicate that we are on the thread.
                 m_systemChecksPercentComplete = 25;
 
-                var statusinEventData = new StatusEventData(StatusEventType.SystemChecks, string.Empty, ReturnStatusType.ReturnPass, false, string.Empty, string.Empty, 0, 0, 0);
-                FireStatusEvent("SystemChecks", statusinEventData);
+                var statusEventData = new StatusEventData(StatusEventType.SystemChecks, string.Empty, ReturnStatusType.ReturnPass, false, string.Empty, string.Empty, 0, 0, 0);
+                FireStatusEvent("SystemChecks", statusEventData);
 
                 if (PopulateSystemChecks())
                 {
                     // Move the bar a bit more
                     m_systemChecksPercentComplete = 50;
-                    FireStatusEvent("SystemChecks", statusinEventData);
+                    FireStatusEvent("SystemChecks", statusEventData);
                     returnType = EvaluateSystemChecks();
                 }
             }
@@ -3484,21 +3476,21 @@ namespace IXVEVO.InstallManager.CSI
                 //if we were given a network device from the XML file as part of the install command.
                 if (m_networkDeviceToInstall.IsNotNull())
                 {
-                    var statusinEventData = new StatusEventData(StatusEventType.Install, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 0, 0, 0);
+                    var statusEventData = new StatusEventData(StatusEventType.Install, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 0, 0, 0);
 
                     m_installPercentComplete = 1;
-                    FireStatusEvent("Install", statusinEventData);
+                    FireStatusEvent("Install", statusEventData);
 
                     returnType = BuildNetworkPrintPath(m_networkDeviceToInstall);
 
                     m_installPercentComplete = m_installPercentComplete + 1;
-                    FireStatusEvent("Install", statusinEventData);
+                    FireStatusEvent("Install", statusEventData);
 
                     var returnNetworkDevice = m_connectionManager.RetrieveDomainNameFromDiscoveredDevice(m_networkDeviceToInstall);
                     m_networkDeviceToInstall.DomainName = returnNetworkDevice.DomainName;
 
                     m_installPercentComplete = m_installPercentComplete + 1;
-                    FireStatusEvent("Install", statusinEventData);
+                    FireStatusEvent("Install", statusEventData);
                 }
 
                 if (returnType.Equals(ReturnStatusType.ReturnPass))
@@ -3522,15 +3514,15 @@ namespace IXVEVO.InstallManager.CSI
                     returnType = m_pduManager.Install();
 
                     // move bar to 98 
-                    var statusinEventData = new StatusEventData(StatusEventType.Install, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 0, 0, 0);
+                    var statusEventData = new StatusEventData(StatusEventType.Install, string.Empty, ReturnStatusType.ReturnInProgress, false, string.Empty, string.Empty, 0, 0, 0);
                     m_installPercentComplete = 98;
-                    FireStatusEvent("Install", statusinEventData);
+                    FireStatusEvent("Install", statusEventData);
 
                     if (returnType.Equals(ReturnStatusType.ReturnPass))
                     {
                         // move bar to 99.
                         m_installPercentComplete = m_maximumPercentCompleteDisplayed;
-                        FireStatusEvent("Install", statusinEventData);
+                        FireStatusEvent("Install", statusEventData);
                         
                         FinishInstall();
                     }

@@ -1358,9 +1358,7 @@ namespace IXVEVO.InstallManager.CSI
         {
             if (StatusEvent != null)
             {
-                EventArgs eventArgs = (EventArgs)statusData;
-
-                StatusEvent(sender.ToString(), eventArgs);
+                StatusEvent(sender, statusData);
             }
         }
 

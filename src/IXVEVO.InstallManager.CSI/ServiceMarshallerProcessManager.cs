@@ -99,7 +99,6 @@ namespace IXVEVO.InstallManager.CSI
                 pStartInfo.UseShellExecute = false;
                 pStartInfo.CreateNoWindow = true;
                 pStartInfo.RedirectStandardError = true;
-                pStartInfo.RedirectStandardOutput = true;
                 m_logger.LogInfo("Starting Service with EventName: " + eventName, LogCat.INSTALL);
 
                 m_serviceProcess.StartInfo = pStartInfo;
