@@ -23,9 +23,9 @@ namespace IXVEVO.InstallManager.CSI
         m_installManager,
         new Uri[] { new Uri("http://localhost:8080/") });
 
-      ServiceMetadataBehavior mBehave = new ServiceMetadataBehavior();
-      mBehave.HttpGetEnabled = true;
-      host.Description.Behaviors.Add(mBehave);
+      ServiceMetadataBehavior metadataBehavior = new ServiceMetadataBehavior();
+      metadataBehavior.HttpGetEnabled = true;
+      host.Description.Behaviors.Add(metadataBehavior);
 
       host.AddServiceEndpoint(typeof(InstallManager), new BasicHttpBinding(), "IMService");
 

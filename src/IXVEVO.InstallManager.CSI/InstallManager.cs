@@ -2020,20 +2020,20 @@ namespace IXVEVO.InstallManager.CSI
 
                     if (returnType.Equals(ReturnStatusType.ReturnPass))
                     {
-                        var npp = new Installer_NetworkPrinterPort();
+                        var printerPort = new Installer_NetworkPrinterPort();
 
                         //Set up printerPort...
                         if (m_connectionManager.CurrentNetworkPrinterPort != null)
                         {
                             m_logger.LogInfo("Setting Up CurrentNetworkPrinterPort", LogCat.InstallManager);
-                            npp = m_connectionManager.CurrentNetworkPrinterPort;
+                            printerPort = m_connectionManager.CurrentNetworkPrinterPort;
                         }
                         else
                         {
                             m_logger.LogInfo("Setting Up CurrentPrinterUSBPortName", LogCat.InstallManager);
-                            npp.PortName = m_connectionManager.CurrentPrinterUSBPortName;
+                            printerPort.PortName = m_connectionManager.CurrentPrinterUSBPortName;
                         }
-                        m_pduManager.PrinterPort = npp;
+                        m_pduManager.PrinterPort = printerPort;
 
                         //Finally, Install...
                         returnType = m_pduManager.Install();
@@ -3495,20 +3495,20 @@ namespace IXVEVO.InstallManager.CSI
 
                 if (returnType.Equals(ReturnStatusType.ReturnPass))
                 {
-                    var npp = new Installer_NetworkPrinterPort();
+                    var printerPort = new Installer_NetworkPrinterPort();
 
                     //Set up printerPort...
                     if (m_connectionManager.CurrentNetworkPrinterPort != null)
                     {
                         m_logger.LogInfo("Setting Up CurrentNetworkPrinterPort", LogCat.InstallManager);
-                        npp = m_connectionManager.CurrentNetworkPrinterPort;
+                        printerPort = m_connectionManager.CurrentNetworkPrinterPort;
                     }
                     else
                     {
                         m_logger.LogInfo("Setting Up CurrentPrinterUSBPortName", LogCat.InstallManager);
-                        npp.PortName = m_connectionManager.CurrentPrinterUSBPortName;
+                        printerPort.PortName = m_connectionManager.CurrentPrinterUSBPortName;
                     }
-                    m_pduManager.PrinterPort = npp;
+                    m_pduManager.PrinterPort = printerPort;
 
                     //Finally, Install...
                     returnType = m_pduManager.Install();
@@ -3808,7 +3808,7 @@ namespace IXVEVO.InstallManager.CSI
             IsForcedMinimumInstall = true;
 
             // Handle the toggles
-            var tempHoldMfpCvf = new List<CustomerVisibleFeature>();
+            var criticalFeatures = new List<CustomerVisibleFeature>();
 
             // Handle only the critical available SOWs
             if (InstallFeaturesAvailable != null)
@@ -3819,13 +3819,13 @@ namespace IXVEVO.InstallManager.CSI
                     {
                         if (cvf.IsCritical)
                         {
-                            tempHoldMfpCvf.Add(cvf);
+                            criticalFeatures.Add(cvf);
                         }
                     }
-                    InstallFeaturesAvailable = tempHoldMfpCvf;
+                    InstallFeaturesAvailable = criticalFeatures;
                 }
             }
-            tempHoldMfpCvf = new List<CustomerVisibleFeature>();
+            criticalFeatures = new List<CustomerVisibleFeature>();
 
             // Handle only the critical selected SOWs
             if (InstallFeaturesSelected != null)
@@ -3836,10 +3836,10 @@ namespace IXVEVO.InstallManager.CSI
                     {
                         if (cvf.IsCritical)
                         {
-                            tempHoldMfpCvf.Add(cvf);
+                            criticalFeatures.Add(cvf);
                         }
                     }
-                    InstallFeaturesSelected = tempHoldMfpCvf;
+                    InstallFeaturesSelected = criticalFeatures;
                 }
             }
         }

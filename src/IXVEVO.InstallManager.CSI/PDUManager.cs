@@ -715,12 +715,12 @@ namespace IXVEVO.InstallManager.CSI
             string strPrintDriverModel = this.PrintDriverModelName;
             foreach (InstallPDUEngine instPDUEngine in m_installablePDUEngineList)
             {
-                ReturnStatusType statusEvent = instPDUEngine.UninstallUSBSOWPrinter(strPrintDriverModel, portName);
-                m_logger.LogInfo("UninstallUSBSOWPrinter returned " + statusEvent, LogCat.Lifecycle);
-                if (ReturnStatusType.OK == statusEvent)
+                ReturnStatusType engineStatus = instPDUEngine.UninstallUSBSOWPrinter(strPrintDriverModel, portName);
+                m_logger.LogInfo("UninstallUSBSOWPrinter returned " + engineStatus, LogCat.Lifecycle);
+                if (ReturnStatusType.OK == engineStatus)
                 {
-                    m_logger.LogInfo("UninstallUSBSOWPrinter saw success" + statusEvent, LogCat.Lifecycle);
-                    status = statusEvent;
+                    m_logger.LogInfo("UninstallUSBSOWPrinter saw success" + engineStatus, LogCat.Lifecycle);
+                    status = engineStatus;
                 }
 
             }
@@ -740,12 +740,12 @@ namespace IXVEVO.InstallManager.CSI
             foreach (InstallPDUEngine instPDUEngine in m_installablePDUEngineList)
             {
 
-                ReturnStatusType statusEvent = instPDUEngine.UninstallPrintQueues(strPrintDriverModel);
-                m_logger.LogInfo("UninstallPrintQueues returned " + statusEvent, LogCat.Lifecycle);
-                if (ReturnStatusType.OK == statusEvent)
+                ReturnStatusType engineStatus = instPDUEngine.UninstallPrintQueues(strPrintDriverModel);
+                m_logger.LogInfo("UninstallPrintQueues returned " + engineStatus, LogCat.Lifecycle);
+                if (ReturnStatusType.OK == engineStatus)
                 {
-                    m_logger.LogInfo("UninstallPrintQueues saw success" + statusEvent, LogCat.Lifecycle);
-                    status = statusEvent;
+                    m_logger.LogInfo("UninstallPrintQueues saw success" + engineStatus, LogCat.Lifecycle);
+                    status = engineStatus;
                 }
 
             }
@@ -1122,8 +1122,8 @@ namespace IXVEVO.InstallManager.CSI
                             {
                                 if (installablePDUNameMap.ContainsKey(name))
                                 {
-                                    InstallablePDU drivpdu = installablePDUNameMap[name];
-                                    drivpdu.IsSelected = false;
+                                    InstallablePDU dependencyPDU = installablePDUNameMap[name];
+                                    dependencyPDU.IsSelected = false;
                                     m_logger.LogInfo("Setting IsSelected to false for dependency:" + name, LogCat.Lifecycle);
                                 }
                             }
@@ -1164,11 +1164,11 @@ namespace IXVEVO.InstallManager.CSI
                             {
                                 if (installablePDUNameMap.ContainsKey(name))
                                 {
-                                    InstallablePDU drivpdu = installablePDUNameMap[name];
-                                    if (okToAdd && !finalListOfPDUsToInstall.Contains(drivpdu))
+                                    InstallablePDU dependencyPDU = installablePDUNameMap[name];
+                                    if (okToAdd && !finalListOfPDUsToInstall.Contains(dependencyPDU))
                                     {
-                                        drivpdu.IsSelected = true;
-                                        finalListOfPDUsToInstall.Add(drivpdu);
+                                        dependencyPDU.IsSelected = true;
+                                        finalListOfPDUsToInstall.Add(dependencyPDU);
                                         m_logger.LogInfo("In SetPDUsToInstall(), added dependency " + name + " to list of PDUs to install and set IsSelected",
                                                         LogCat.Lifecycle);
                                     }
@@ -1205,7 +1205,7 @@ namespace IXVEVO.InstallManager.CSI
             }
 
             // Now if any PDUs remain, just include them too.  These PDUs are not visible to customer because of some
-            // property setting in the JSON such as VisibleOnInstall = false
+            // property setting in InstallerConfig.xml such as IsCustomerVisibleAtInstall = false
 
             foreach (InstallablePDU inspdu in m_installablePDUList)
             {
@@ -1255,7 +1255,7 @@ namespace IXVEVO.InstallManager.CSI
             // Code below logically works as follows:
             // for each installable PDU
             //     if that installable is visible as PostInstall CVF
-            //         and that installable is on our preselected list from earlier passes thru json config file
+            //         and that installable is on our preselected list from earlier passes thru the config file
             //         get the postinstall CVF 
             //         set CVF.Selected = true;
             //         if CVF is not already part of Selected PostInstall list,

@@ -21,7 +21,7 @@ namespace IXVEVO.InstallManager.CSI
         } ;
 
         private ILogger m_logger;
-        private Thread m_smpmThread;
+        private Thread m_shutdownWatchThread;
         private ServiceMarshallerState m_smState;
         private int m_numberOfSecondsBeforeKill = 8;
         private int m_waitInterval = 2;
@@ -135,8 +135,8 @@ namespace IXVEVO.InstallManager.CSI
                 return;
             }
             m_smState = ServiceMarshallerState.Stopping;
-            m_smpmThread = new Thread(WatchForServiceShutDown);
-            m_smpmThread.Start();
+            m_shutdownWatchThread = new Thread(WatchForServiceShutDown);
+            m_shutdownWatchThread.Start();
             m_logger.LogInfo("ShutDownServiceMarshaller Started with Timeout " + m_numberOfSecondsBeforeKill, LogCat.INSTALL);
         }
 
