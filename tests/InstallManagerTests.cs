@@ -12,9 +12,9 @@ using IM = IXVEVO.InstallManager.CSI;
 namespace IXVEVO.InstallManager.Tests
 {
     /// <summary>
-    /// One test a job, through the InstallManager as ClientMain wires it, on a fresh installer folder.
+    /// What the installer does, through the InstallManager as ClientMain wires it, on a fresh installer folder.
     /// </summary>
-    public class JobTests
+    public class InstallManagerTests
     {
         private const string Driver = "IXVEVO LaserJet 1000 PCL6";
 
